@@ -1,0 +1,97 @@
+using System.IO;
+using System.Collections;
+namespace FendeNor.Utils
+{
+    public struct IOUtils
+    {
+          #region Files IO
+        public static void WriteToFile(string file, string data)
+        {
+            FileStream LogFileStream = CreateFileStream(file);
+
+            if (!LogFileStream.CanWrite)
+            {
+                string filename = LogFileStream.Name;
+                LogFileStream.Close();
+                LogFileStream = new FileStream(filename, FileMode.Append);
+            }
+            StreamWriter LogFileStreamWriter = new StreamWriter(LogFileStream);
+
+            LogFileStreamWriter.WriteLine(data);
+
+            LogFileStreamWriter.Close();
+        }
+
+
+
+        public static string ReadAllData(string file)
+        {
+            FileStream LogFileStream = new FileStream(file, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+
+            if (!LogFileStream.CanRead)
+            {
+                string filename = LogFileStream.Name;
+                LogFileStream.Close();
+                LogFileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
+            }
+            StreamReader LogFileStreamReader = new StreamReader(LogFileStream);
+            string code = LogFileStreamReader.ReadToEnd();
+            LogFileStreamReader.Close();
+
+            return code;
+        }
+
+        public static IList ReadFileByLines(string file)
+        {
+            FileStream LogFileStream = new FileStream(file, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+
+            if (!LogFileStream.CanRead)
+            {
+                string filename = LogFileStream.Name;
+                LogFileStream.Close();
+                LogFileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
+            }
+            StreamReader LogFileStreamReader = new StreamReader(LogFileStream);
+            string line = "";
+            IList list = new ArrayList();
+            while ((line = LogFileStreamReader.ReadLine())!= null)
+            {
+                list.Add(line);
+            }
+
+            LogFileStreamReader.Close();
+
+            return list;
+        }
+
+        public static IList ReadFileAsBytes(string file)
+        {
+            FileStream LogFileStream = new FileStream(file, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+
+            if (!LogFileStream.CanRead)
+            {
+                string filename = LogFileStream.Name;
+                LogFileStream.Close();
+                LogFileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
+            }
+            IList bytes = new ArrayList();
+            StreamReader LogFileStreamReader = new StreamReader(LogFileStream);
+            while (LogFileStreamReader.Peek() != -1)
+            {
+                bytes.Add(LogFileStreamReader.Read());
+            }
+            LogFileStreamReader.Close();
+            
+            return bytes;
+        }
+
+        public static FileStream CreateFileStream(string fileName)
+        {
+            FileStream aFile = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
+            return aFile;
+        }
+        #endregion
+
+    }
+
+}
