@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.ComponentModel;
 using System.Threading;
 using MelviVex;
 using FendeNor.Utils;
@@ -56,6 +57,10 @@ internal class SiteCrawler{
 					res.Title = BaseUtils.DecodeHtml(tp.MetaTitle);
 					res.Url = link;
 					res.Descr = BaseUtils.DecodeHtml(tp.MetaDescription);
+					if(link == mainLink){
+						form.SiteTitle = res.Title;
+						form.SiteDescr = res.Descr;
+					}
 					Thread.Sleep(400);
 					form.Invoke(parser.delegateParse, new object[]{res});
 					System.Collections.ArrayList links;
@@ -84,7 +89,7 @@ internal class SiteCrawler{
 							cleanl2 = cleanl2.Remove(cleanl2.Length-1, 1);
 						Console.Out.WriteLine("cleanml=" + cleanml);
 						Console.Out.WriteLine("cleanl2=" + cleanl2);
-						CollectLinks(link2, bgWorker, workerEventArgs);
+						CollectLinks(cleanl2, bgWorker, workerEventArgs);
 						if (bgWorker.CancellationPending == true) {
 							workerEventArgs.Cancel = true;
 							return;

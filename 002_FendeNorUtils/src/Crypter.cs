@@ -32,7 +32,7 @@ internal class NativeCrypt
         IntPtr optionalEntropy,
         IntPtr pvReserved,
         IntPtr pPrompt,
-        FendeNor.Utils.Crypter.CryptProtectDataFlags dwFlags,
+        FendeNor.Utils.DataProtection.CryptProtectDataFlags dwFlags,
         ref NativeDataBlob dataOut
         );
 
@@ -43,7 +43,7 @@ internal class NativeCrypt
         IntPtr optionalEntropy,
         IntPtr pvReserved,
         IntPtr pPrompt,
-        FendeNor.Utils.Crypter.CryptProtectDataFlags dwFlags,
+        FendeNor.Utils.DataProtection.CryptProtectDataFlags dwFlags,
         ref NativeDataBlob dataOut
         );
 
@@ -60,6 +60,8 @@ namespace FendeNor.Utils
 
         private const int CryptProtectUiForbidden = 1;
         private const int CryptProtectLocalMachine = 4;
+
+        internal enum CryptProtectDataFlags { UiForbidden = CryptProtectUiForbidden, LocalMachine = CryptProtectLocalMachine }
     
         #region P/Invoke
         private class NativeMethods

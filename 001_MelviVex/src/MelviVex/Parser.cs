@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Data;
 using System.Windows.Forms;
 using ThreadHelper;
@@ -117,6 +118,7 @@ namespace MelviVex {
 			form.btnStop.Enabled = false;
 			form.btnStart.Enabled = true;
 			form.busyBar.Visible = false;
+			ShowExportButtons();
 		}
 
 		private void ShowExportButtons() {
