@@ -13,7 +13,7 @@ namespace ZenbeDor {
 			StartPosition = FormStartPosition.CenterParent;
 			ClientSize = new Size(300, 130);
 			Label lblName = new Label();
-			lblName.Text = "GY Sitemapper\r\nVersion " + Application.ProductVersion;
+			lblName.Text = "GY Sitemapper\r\nVersion " + typeof(AboutForm).Assembly.GetName().Version;
 			lblName.SetBounds(16, 16, 268, 50);
 			Button btnOK = new Button();
 			btnOK.Text = "OK";
