@@ -16,6 +16,7 @@ namespace Janus.Windows.GridEX
 		private bool checkAll;
 		private Dictionary<object, bool> marks = new Dictionary<object, bool>();
 		private DataGridViewCheckBoxColumn selector;
+		private bool showing;
 
 		public GridEX()
 		{
@@ -134,8 +135,6 @@ namespace Janus.Windows.GridEX
 			bool mark;
 			return marks.TryGetValue(ItemOf(row), out mark) ? mark : checkAll;
 		}
-
-		private bool showing;
 
 		private void ShowMarks()
 		{
