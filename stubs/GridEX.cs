@@ -1,7 +1,6 @@
 // Stand-in for the Janus GridEX grid (Janus.Windows.GridEX), a commercial control that can't be had here.
 // Only the members that MelviVex calls, built on Windows Forms' own DataGridView.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;

@@ -76,9 +76,9 @@ public class ProgramUnderTest
         return found;
     }
 
-    public string[] CheckedUrls()
+    public string[] Checked(string key)
     {
-        return Do(() => Form.gridEX1.GetCheckedRows().Select(r => (string)r.Cells["url"].Value).ToArray());
+        return Do(() => Form.gridEX1.GetCheckedRows().Select(r => (string)r.Cells[key].Value).ToArray());
     }
 
     // answers the save dialog with a file in a folder of its own
@@ -142,7 +142,7 @@ public class ProgramTests : IClassFixture<ProgramUnderTest>
         Assert.Contains("URI", text);
         box.Invoke((Action)box.Close);
         Assert.True(app.WaitStatus("Status: Completed"));
-        Assert.Empty(app.CheckedUrls());
+        Assert.Empty(app.Checked("url"));
         app.Do(() => app.Form.txtWebsite.Text = "127.0.0.1");
     }
 
@@ -153,9 +153,8 @@ public class ProgramTests : IClassFixture<ProgramUnderTest>
         Assert.Equal("Status: Connecting...", app.Do(() => app.Form.statusBar1.Text));
         Assert.True(app.Do(() => app.Form.busyBar.Visible));
         Assert.True(app.WaitStatus("Status: Completed"));
-        Assert.Equal(SitePages, app.CheckedUrls());
-        Assert.Equal(new[] { "Test & Site", "Page A", "Page B" },
-            app.Do(() => app.Form.gridEX1.GetCheckedRows().Select(r => (string)r.Cells["title"].Value).ToArray()));
+        Assert.Equal(SitePages, app.Checked("url"));
+        Assert.Equal(new[] { "Test & Site", "Page A", "Page B" }, app.Checked("title"));
         Assert.True(app.Do(() => app.Form.btnToG.Enabled && app.Form.btnToY.Enabled && app.Form.btnStart.Enabled));
         Assert.Equal("127.0.0.1", MainForm.Ini.IniReadValue("common", "site"));
     }
@@ -172,7 +171,7 @@ public class ProgramTests : IClassFixture<ProgramUnderTest>
             rows[2].Cells["date"].Value = date;
             return 0;
         });
-        Assert.Equal(new[] { SitePages[0], SitePages[2] }, app.CheckedUrls());
+        Assert.Equal(new[] { SitePages[0], SitePages[2] }, app.Checked("url"));
         string file = app.Save(f => f.btnToG, "Save Google sitemap");
         string xml = File.ReadAllText(file);
         Assert.StartsWith("<?xml", xml);
@@ -201,7 +200,7 @@ public class ProgramTests : IClassFixture<ProgramUnderTest>
         Assert.Contains(app.Do(() => app.Form.statusBar1.Text), new[] { "Stopping.. Please wait.", "Status: Stopped" });
         Assert.True(app.WaitStatus("Status: Stopped"));
         Assert.True(app.Do(() => app.Form.gridEX1.Rows.Count) < before + SitePages.Length);
-        Assert.Equal(app.Do(() => app.Form.gridEX1.Rows.Count), app.CheckedUrls().Length);
+        Assert.Equal(app.Do(() => app.Form.gridEX1.Rows.Count), app.Checked("url").Length);
         Assert.True(app.Do(() => app.Form.btnToG.Enabled && app.Form.btnToY.Enabled && app.Form.btnStart.Enabled));
     }
 

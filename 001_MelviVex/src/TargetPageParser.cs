@@ -8,7 +8,9 @@ using FendeNor.Utils;
 internal class TargetPageParser {
 	private static readonly Regex titleRe = new Regex(@"<title[^>]*>(.*?)</title>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 	private static readonly Regex metaRe = new Regex(@"<meta\s[^>]*>", RegexOptions.IgnoreCase);
-	private static readonly Regex hrefRe = new Regex(@"<a\s[^>]*?href\s*=\s*(?:""([^""]*)""|'([^']*)'|([^\s>]+))", RegexOptions.IgnoreCase);
+	// an attribute's value, in double quotes, single quotes or none
+	private const string valuePattern = @"\s*=\s*(?:""([^""]*)""|'([^']*)'|([^\s>]+))";
+	private static readonly Regex hrefRe = new Regex(@"<a\s[^>]*?href" + valuePattern, RegexOptions.IgnoreCase);
 	private static readonly Regex schemeRe = new Regex(@"^[a-zA-Z][a-zA-Z0-9+.\-]*:");
 
 	private string link;
@@ -52,7 +54,7 @@ internal class TargetPageParser {
 		}
 		string host = BaseUtils.GetHost(link);
 		foreach(Match a in hrefRe.Matches(html)) {
-			string href = (a.Groups[1].Value + a.Groups[2].Value + a.Groups[3].Value).Trim();
+			string href = ValueOf(a).Trim();
 			int anchor = href.IndexOf('#');
 			if(anchor >= 0)
 				href = href.Substring(0, anchor);
@@ -66,7 +68,10 @@ internal class TargetPageParser {
 	}
 
 	private static string Attribute(string tag, string name) {
-		Match m = Regex.Match(tag, @"\s" + name + @"\s*=\s*(?:""([^""]*)""|'([^']*)'|([^\s>]+))", RegexOptions.IgnoreCase);
+		return ValueOf(Regex.Match(tag, @"\s" + name + valuePattern, RegexOptions.IgnoreCase));
+	}
+
+	private static string ValueOf(Match m) {
 		return m.Groups[1].Value + m.Groups[2].Value + m.Groups[3].Value;
 	}
 }
