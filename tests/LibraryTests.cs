@@ -129,10 +129,10 @@ public class LibraryTests
     {
         foreach (DataProtection.Store store in new[] { DataProtection.Store.User, DataProtection.Store.Machine })
         {
-            string secret = DataProtection.Encrypt("pass word", store);
+            string secret = DataProtection.Encrypt("pàss wörd", store);
             Assert.NotEqual("", secret);
-            Assert.DoesNotContain("pass word", Encoding.ASCII.GetString(Convert.FromBase64String(secret)));
-            Assert.Equal("pass word", DataProtection.Decrypt(secret, store));
+            Assert.DoesNotContain("pàss wörd", Encoding.UTF8.GetString(Convert.FromBase64String(secret)));
+            Assert.Equal("pàss wörd", DataProtection.Decrypt(secret, store));
         }
         Assert.Equal("", DataProtection.Decrypt(Convert.ToBase64String(Encoding.ASCII.GetBytes("not made by Encrypt")), DataProtection.Store.User));
     }
@@ -146,8 +146,13 @@ public class LibraryTests
         Assert.Equal(new ArrayList { "first", "second" }, (ArrayList)IOUtils.ReadFileByLines(file));
         Assert.Equal((int)'f', IOUtils.ReadFileAsBytes(file)[0]);
         Assert.Equal(12 + Environment.NewLine.Length, IOUtils.ReadFileAsBytes(file).Count);
+        File.WriteAllBytes(file, new byte[] { 0xC3, 0xA9, 0xFF, 0 });
+        Assert.Equal(new ArrayList { 0xC3, 0xA9, 0xFF, 0 }, (ArrayList)IOUtils.ReadFileAsBytes(file));
         using (FileStream stream = IOUtils.CreateFileStream(file))
             Assert.Equal(0, stream.Length);
+        string missing = TempFile("missing.txt");
+        Assert.Throws<FileNotFoundException>(() => IOUtils.ReadAllData(missing));
+        Assert.False(File.Exists(missing));
     }
 
     private class EnableWatcher : Commander

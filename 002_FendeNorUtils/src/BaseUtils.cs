@@ -174,6 +174,10 @@ namespace FendeNor.Utils
             {
                 return false;
             }
+            catch (OverflowException)
+            {
+                return false;
+            }
         }
 
         public static bool IsFloat(string str)
@@ -303,16 +307,29 @@ namespace FendeNor.Utils
 
             FileStream stream = File.Create(file);
             BinaryFormatter formatter = new BinaryFormatter();
-            formatter.Serialize(stream, obj);
-            stream.Close();
+            try
+            {
+                formatter.Serialize(stream, obj);
+            }
+            finally
+            {
+                stream.Close();
+            }
         }
 
         public static object RestoreObj(string file)
         {
             FileStream stream = File.OpenRead(file);
             BinaryFormatter formatter = new BinaryFormatter();
-            object obj = formatter.Deserialize(stream);
-            stream.Close();
+            object obj;
+            try
+            {
+                obj = formatter.Deserialize(stream);
+            }
+            finally
+            {
+                stream.Close();
+            }
             return obj;
         }
         #endregion

@@ -113,7 +113,7 @@ namespace FendeNor.Utils
             {
                 int flags = CryptProtectUiForbidden |
                     (store == Store.Machine ? CryptProtectLocalMachine : 0);
-                CopyBytesToMemory(ref clearText, Encoding.ASCII.GetBytes(data));
+                CopyBytesToMemory(ref clearText, Encoding.UTF8.GetBytes(data));
                 CopyBytesToMemory(ref entropy, EntropyHolder.entropy);
 
 
@@ -163,7 +163,7 @@ namespace FendeNor.Utils
                 {
                     byte[] clearBytes = CopyBytesFromMemory(ref clearText);
                     if (clearBytes != null)
-                        result = Encoding.ASCII.GetString(clearBytes);
+                        result = Encoding.UTF8.GetString(clearBytes);
                 }
             }
             catch { }

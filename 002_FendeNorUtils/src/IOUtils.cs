@@ -26,7 +26,7 @@ namespace FendeNor.Utils
 
         public static string ReadAllData(string file)
         {
-            FileStream LogFileStream = new FileStream(file, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+            FileStream LogFileStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None);
 
             if (!LogFileStream.CanRead)
             {
@@ -43,7 +43,7 @@ namespace FendeNor.Utils
 
         public static IList ReadFileByLines(string file)
         {
-            FileStream LogFileStream = new FileStream(file, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+            FileStream LogFileStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None);
 
             if (!LogFileStream.CanRead)
             {
@@ -66,7 +66,7 @@ namespace FendeNor.Utils
 
         public static IList ReadFileAsBytes(string file)
         {
-            FileStream LogFileStream = new FileStream(file, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+            FileStream LogFileStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None);
 
             if (!LogFileStream.CanRead)
             {
@@ -75,12 +75,12 @@ namespace FendeNor.Utils
                 LogFileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
             }
             IList bytes = new ArrayList();
-            StreamReader LogFileStreamReader = new StreamReader(LogFileStream);
-            while (LogFileStreamReader.Peek() != -1)
+            int b;
+            while ((b = LogFileStream.ReadByte()) != -1)
             {
-                bytes.Add(LogFileStreamReader.Read());
+                bytes.Add(b);
             }
-            LogFileStreamReader.Close();
+            LogFileStream.Close();
             
             return bytes;
         }
