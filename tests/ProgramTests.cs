@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
 using FendeNor.Utils;
 using MelviVex;
 using Xunit;
@@ -110,7 +111,8 @@ public class ProgramUnderTest
 public class ProgramTests : IClassFixture<ProgramUnderTest>
 {
     private readonly ProgramUnderTest app;
-    private static readonly string[] SitePages = { "http://127.0.0.1", "http://127.0.0.1/a.html", "http://127.0.0.1/b.html" };
+    private static readonly string[] SitePages = { "http://127.0.0.1", "http://127.0.0.1/a.html", "http://127.0.0.1/b.html",
+        "http://127.0.0.1/sub/c.html", "http://127.0.0.1/sub/d.html?p=1&q=2" };
 
     public ProgramTests(ProgramUnderTest app)
     {
@@ -149,12 +151,15 @@ public class ProgramTests : IClassFixture<ProgramUnderTest>
     [Fact]
     public void Crawl_lists_each_page_of_the_site_once()
     {
+        // the crawl's worker thread may reach the window's controls only through Invoke
+        Control.CheckForIllegalCrossThreadCalls = true;
         app.Click(f => f.btnStart);
         Assert.Equal("Status: Connecting...", app.Do(() => app.Form.statusBar1.Text));
         Assert.True(app.Do(() => app.Form.busyBar.Visible));
         Assert.True(app.WaitStatus("Status: Completed"));
+        Control.CheckForIllegalCrossThreadCalls = false;
         Assert.Equal(SitePages, app.Checked("url"));
-        Assert.Equal(new[] { "Test & Site", "Page A", "Page B" }, app.Checked("title"));
+        Assert.Equal(new[] { "Test & Site", "Page A", "Page B", "Page C", "Café <D>" }, app.Checked("title"));
         Assert.True(app.Do(() => app.Form.btnToG.Enabled && app.Form.btnToY.Enabled && app.Form.btnStart.Enabled));
         Assert.Equal("127.0.0.1", MainForm.Ini.IniReadValue("common", "site"));
     }
@@ -171,9 +176,11 @@ public class ProgramTests : IClassFixture<ProgramUnderTest>
             rows[2].Cells["date"].Value = date;
             return 0;
         });
-        Assert.Equal(new[] { SitePages[0], SitePages[2] }, app.Checked("url"));
+        Assert.Equal(new[] { SitePages[0], SitePages[2], SitePages[3], SitePages[4] }, app.Checked("url"));
         string file = app.Save(f => f.btnToG, "Save Google sitemap");
         string xml = File.ReadAllText(file);
+        new XmlDocument().Load(file);
+        Assert.Contains("<loc>http://127.0.0.1/sub/d.html?p=1&amp;q=2</loc>", xml);
         Assert.StartsWith("<?xml", xml);
         Assert.Contains("<loc>http://127.0.0.1/b.html</loc>\r\n    <lastmod>2020-05-17T08:30:00</lastmod>\r\n    <changefreq>daily</changefreq>", xml);
         Assert.Contains("<loc>http://127.0.0.1</loc>", xml);
@@ -184,10 +191,14 @@ public class ProgramTests : IClassFixture<ProgramUnderTest>
     [Fact]
     public void Yahoo_sitemap_is_rss_with_the_site_title()
     {
-        string rss = File.ReadAllText(app.Save(f => f.btnToY, "Save Yahoo sitemap"));
-        Assert.Contains("<rss version=\"2.0\">\r\n<channel>\r\n<title>Test & Site</title>\r\n<link>http://127.0.0.1/site.rss</link>\r\n<description>A site to crawl</description>", rss);
+        string file = app.Save(f => f.btnToY, "Save Yahoo sitemap");
+        string rss = File.ReadAllText(file);
+        Assert.Contains("<rss version=\"2.0\">\r\n<channel>\r\n<title>Test &amp; Site</title>\r\n<link>http://127.0.0.1/site.rss</link>\r\n<description>A site to crawl</description>", rss);
         Assert.Contains("<item>\r\n<title>Page B</title>\r\n<link>http://127.0.0.1/b.html</link>", rss);
         Assert.DoesNotContain("Page A", rss);
+        XmlDocument doc = new XmlDocument();
+        doc.Load(file);
+        Assert.Equal(new[] { "Test & Site", "Page B", "Page C", "Café <D>" }, doc.SelectNodes("//item/title").Cast<XmlNode>().Select(n => n.InnerText));
     }
 
     [Fact]
@@ -196,7 +207,8 @@ public class ProgramTests : IClassFixture<ProgramUnderTest>
         int before = app.Do(() => app.Form.gridEX1.Rows.Count);
         app.Click(f => f.btnStart);
         Assert.True(TestSite.WaitFor(() => app.Do(() => app.Form.gridEX1.Rows.Count) > before));
-        app.Click(f => f.btnStop);
+        // Start pressed again at once, while the crawl is still winding down
+        app.Do(() => { app.Form.btnStop.PerformClick(); app.Form.btnStart.PerformClick(); return 0; });
         Assert.Contains(app.Do(() => app.Form.statusBar1.Text), new[] { "Stopping.. Please wait.", "Status: Stopped" });
         Assert.True(app.WaitStatus("Status: Stopped"));
         Assert.True(app.Do(() => app.Form.gridEX1.Rows.Count) < before + SitePages.Length);

@@ -5,7 +5,7 @@ using System.Net;
 using System.Text;
 using System.Threading;
 
-// a small web site served on 127.0.0.1 port 80 (SiteCrawler builds its links without a port)
+// a small web site served on 127.0.0.1 port 80 (its pages' absolute links name no port)
 static class TestSite
 {
     public const string Root = "http://127.0.0.1/";
@@ -14,7 +14,9 @@ static class TestSite
         { "/", "<html><head><title>Test &amp; Site</title><meta name=\"description\" content=\"A site to crawl\"></head><body>" +
             "<a href=\"a.html\">A</a> <a href='/b.html'>B</a> <a href=\"http://127.0.0.1/a.html#top\">A</a> <a href=\"http://example.org/out.html\">out</a>" +
             " <a href=\"missing.html\">dead</a> <a href=\"mailto:me@example.org\">mail</a> <a href=\"#top\">top</a> <a href=\"/\">home</a></body></html>" },
-        { "/a.html", "<html><head><title>Page A</title></head><body><a href=\"/\">home</a> <a href=\"b.html\">B</a></body></html>" },
+        { "/a.html", "<html><head><title>Page A</title></head><body><a href=\"/\">home</a> <a href=\"b.html\">B</a> <a href=\"sub/c.html\">C</a></body></html>" },
+        { "/sub/c.html", "<title>Page C</title><a href=\"d.html?p=1&q=2\">D</a>" },
+        { "/sub/d.html", "<title>Café &lt;D&gt;</title>" },
         { "/links.html", "<title>Links</title><a href=\"a.html\">1</a><A HREF=/b.html>2</a><a href=\"http://127.0.0.1/c.html\">3</a>" +
             "<a href=\"http://example.org/x.html\">4</a><a href=\"https://127.0.0.1/s.html\">5</a><a href=\"mailto:me@example.org\">6</a>" +
             "<a href=\"javascript:void(0)\">7</a><a href=\"ftp://127.0.0.1/f\">8</a><a href=\"#top\">9</a><a href=\"a.html\">10</a><a href=\"e.html#part\">11</a>" },

@@ -21,9 +21,9 @@ internal class SiteCrawler{
 	}
 
 	public void Crawl(ref BackgroundWorker bgWorker, ref DoWorkEventArgs workerEventArgs){
-		mainLink = "http://" + form.txtWebsite.Text.Trim();
+		mainLink = "http://" + workerEventArgs.Argument;
 		try{
-			form.busyBar.Start();
+			form.Invoke(new System.Windows.Forms.MethodInvoker(form.busyBar.Start));
 			CollectLinks(mainLink, bgWorker, workerEventArgs);
 		}
 		catch(Exception e){
@@ -51,7 +51,7 @@ internal class SiteCrawler{
 				}
 				if(!tp.Stopped){
 					string message = "Parsing " + link + "...";
-					parser.status(message);
+					form.Invoke(new Action<string>(parser.status), new object[]{message});
 					ParseResult res;
 					res = new ParseResult();
 					res.Title = BaseUtils.DecodeHtml(tp.MetaTitle);
@@ -72,10 +72,8 @@ internal class SiteCrawler{
 						}
 						string link2 = (string)links[j];
 						if (link2.IndexOf("http://") == -1) {
-							if(link2.IndexOf("/") == 0)
-								link2 = link2.Remove(0, 1);
 							Console.Out.WriteLine("link2_1=" + link2);
-							link2 = "http://" + BaseUtils.GetHost(mainLink) + "/" + link2;
+							link2 = new Uri(new Uri(webLink), link2).AbsoluteUri;
 							Console.Out.WriteLine("link2=" + link2);
 						}
 

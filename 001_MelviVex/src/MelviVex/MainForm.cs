@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Text;
 using System.IO;
+using System.Security;
 using FendeNor.Utils;
 
 namespace MelviVex
@@ -359,7 +360,7 @@ namespace MelviVex
 					}
 					else{
 						sb.Append(String.Format(
-							"<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>\r\n" +
+							"<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n" +
 							"<rss version=\"2.0\">\r\n" +
 							"<channel>\r\n" +
 							"<title>{0}</title>\r\n" +
@@ -368,8 +369,8 @@ namespace MelviVex
 							"<language>{3}</language>\r\n" +
 							"<pubDate>{4:r}</pubDate>\r\n" +
 							"<ttl>5</ttl>",
-							m_SiteTitle, txtWebsite.Text, m_SiteDescr,
-							System.Globalization.CultureInfo.InstalledUICulture.Name, DateTime.Now));
+							SecurityElement.Escape(m_SiteTitle), SecurityElement.Escape(txtWebsite.Text), SecurityElement.Escape(m_SiteDescr),
+							System.Globalization.CultureInfo.InstalledUICulture.Name, DateTime.UtcNow));
 					}
 
 					foreach(Janus.Windows.GridEX.GridEXRow row in gridEX1.GetCheckedRows()){
@@ -433,6 +434,7 @@ namespace MelviVex
 				}
 				catch(Exception ex){
 					Console.Write(ex);
+					MessageBox.Show(ex.Message);
 				}
 			}
 		}
@@ -446,7 +448,7 @@ namespace MelviVex
 				"<link>{1}</link>\r\n" +
 				"<description>{2}</description>\r\n" +
 				"<pubDate>{3:r}</pubDate>\r\n" +
-				"</item>", title, url, descr, d));
+				"</item>", SecurityElement.Escape(title), SecurityElement.Escape(url), SecurityElement.Escape(descr), d.ToUniversalTime()));
 		}
 
 		private void AppendItemGoogle(string url, string title, DateTime d,
@@ -458,7 +460,7 @@ namespace MelviVex
 				"    <lastmod>{1:s}</lastmod>\r\n" +
 				"    <changefreq>{2}</changefreq>\r\n" +
 				"    <priority>0.5</priority>\r\n" +
-				"  </url>", url, d, freq));
+				"  </url>", SecurityElement.Escape(url), d, freq));
 		}
 
 		private void btnToY_Click(object sender, System.EventArgs e)

@@ -74,7 +74,7 @@ namespace MelviVex {
 		public void StartSearchAction() {
 			linkCollector = new SiteCrawler(ref form, this);
 			status("Status: Connecting...");
-			bw.RunWorkerAsync();
+			bw.RunWorkerAsync(form.txtWebsite.Text.Trim());
 
 			form.btnStop.Enabled = true;
 			form.btnStart.Enabled = false;
@@ -91,8 +91,8 @@ namespace MelviVex {
 
 		public void SpiderThread(ref BackgroundWorker backgroundWorker, ref DoWorkEventArgs doWorkArgs)
 		{
-			string websiteUrl = string.Format("http://{0}", form.txtWebsite.Text.Trim());
-			form.busyBar.Start();
+			string websiteUrl = string.Format("http://{0}", doWorkArgs.Argument);
+			form.Invoke(new MethodInvoker(form.busyBar.Start));
 			spider = new Spider.Spider(ref backgroundWorker, ref doWorkArgs);
 			int expires = 40;
 			try{
@@ -133,7 +133,7 @@ namespace MelviVex {
 		public void StopSearchAction() {
 			bw.CancelAsync();
 			form.btnStop.Enabled = false;
-			form.btnStart.Enabled = true;
+			form.btnStart.Enabled = !bw.IsBusy;
 			form.busyBar.Stop();
 			status("Stopping.. Please wait.");
 			ShowExportButtons();
