@@ -21,6 +21,7 @@ static class TestSite
             "<a href=\"http://example.org/x.html\">4</a><a href=\"https://127.0.0.1/s.html\">5</a><a href=\"mailto:me@example.org\">6</a>" +
             "<a href=\"javascript:void(0)\">7</a><a href=\"ftp://127.0.0.1/f\">8</a><a href=\"#top\">9</a><a href=\"a.html\">10</a><a href=\"e.html#part\">11</a>" },
         { "/b.html", "<html><head><title>Page B</title></head>\n<body>b</body></html>" },
+        { "/form", "thanks" },
     };
     public static string LastPost;
     private static HttpListener listener;

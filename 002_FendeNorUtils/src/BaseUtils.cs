@@ -155,6 +155,7 @@ namespace FendeNor.Utils
             Stream postStream = request.GetRequestStream();
             postStream.Write(postBytes, 0, postBytes.Length);
             postStream.Close();
+            request.GetResponse().Close();
 
         }
 
