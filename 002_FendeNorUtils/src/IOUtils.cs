@@ -27,13 +27,6 @@ namespace FendeNor.Utils
         public static string ReadAllData(string file)
         {
             FileStream LogFileStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None);
-
-            if (!LogFileStream.CanRead)
-            {
-                string filename = LogFileStream.Name;
-                LogFileStream.Close();
-                LogFileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
-            }
             StreamReader LogFileStreamReader = new StreamReader(LogFileStream);
             string code = LogFileStreamReader.ReadToEnd();
             LogFileStreamReader.Close();
@@ -44,13 +37,6 @@ namespace FendeNor.Utils
         public static IList ReadFileByLines(string file)
         {
             FileStream LogFileStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None);
-
-            if (!LogFileStream.CanRead)
-            {
-                string filename = LogFileStream.Name;
-                LogFileStream.Close();
-                LogFileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
-            }
             StreamReader LogFileStreamReader = new StreamReader(LogFileStream);
             string line = "";
             IList list = new ArrayList();
@@ -67,13 +53,6 @@ namespace FendeNor.Utils
         public static IList ReadFileAsBytes(string file)
         {
             FileStream LogFileStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None);
-
-            if (!LogFileStream.CanRead)
-            {
-                string filename = LogFileStream.Name;
-                LogFileStream.Close();
-                LogFileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
-            }
             IList bytes = new ArrayList();
             int b;
             while ((b = LogFileStream.ReadByte()) != -1)
