@@ -32,7 +32,7 @@ namespace FendeNor.Utils
             // First make a System.DateTime equivalent to the UNIX Epoch.
 
             long starttick = new System.DateTime(1970, 1, 1, 0, 0, 0, 0).Ticks;
-            long stamptick = Convert.ToInt64(timestamp) * 10000000;
+            long stamptick = timestamp * TimeSpan.TicksPerSecond;
             stamptick = stamptick + starttick;
 
             DateTime ts = new DateTime(stamptick).ToLocalTime();
@@ -49,19 +49,13 @@ namespace FendeNor.Utils
 
         public static string GetAppPath()
         {
-            string s;
-            s = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            return s;
+            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         }
 
         public static string GetAppPathURI()
         {
-            string s;
-
-            s = Path.GetDirectoryName(
+            return Path.GetDirectoryName(
                 Assembly.GetExecutingAssembly().GetName().CodeBase);
-
-            return s;
         }
 
 
@@ -102,12 +96,12 @@ namespace FendeNor.Utils
             catch (WebException _exc)
             {
                 Console.WriteLine("Can't download:" + _exc);
-                throw new WebException(((Exception)_exc).Message);
+                throw new WebException(_exc.Message);
             }
             catch (IOException _ioExc)
             {
                 Console.WriteLine("Can't download:" + _ioExc);
-                throw new Exception(((Exception)_ioExc).Message);
+                throw new Exception(_ioExc.Message);
             }
             finally
             {
@@ -168,7 +162,7 @@ namespace FendeNor.Utils
             try
             {
                 str = str.Trim();
-                int i = int.Parse(str);
+                int.Parse(str);
                 return true;
             }
             catch (FormatException)
@@ -186,7 +180,7 @@ namespace FendeNor.Utils
             try
             {
                 str = str.Trim();
-                float i = float.Parse(str);
+                float.Parse(str);
                 return true;
             }
             catch (FormatException)
@@ -285,7 +279,7 @@ namespace FendeNor.Utils
         #region Encode/Decode 64bit
         public static string Base64EncodeBytes(byte[] inputBytes)
         {
-            long outputLength = (long)(((double)(inputBytes.Length) * 4d) / 3d);
+            long outputLength = (long)(inputBytes.Length * 4d / 3d);
             // Pad to the next multiple of 4 characters
             if (outputLength % 4 != 0)
                 outputLength += 4 - (outputLength % 4);
@@ -296,9 +290,7 @@ namespace FendeNor.Utils
 
         public static byte[] Base64DecodeString(string inputStr)
         {
-            byte[] bytres;
-            bytres = Convert.FromBase64CharArray(inputStr.ToCharArray(), 0, inputStr.Length);
-            return bytres;
+            return Convert.FromBase64CharArray(inputStr.ToCharArray(), 0, inputStr.Length);
         }
         #endregion
 
