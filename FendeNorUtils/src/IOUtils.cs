@@ -7,67 +7,66 @@ namespace FendeNor.Utils
           #region Files IO
         public static void WriteToFile(string file, string data)
         {
-            FileStream LogFileStream = CreateFileStream(file);
+            FileStream fileStream = CreateFileStream(file);
 
-            if (!LogFileStream.CanWrite)
+            if (!fileStream.CanWrite)
             {
-                string filename = LogFileStream.Name;
-                LogFileStream.Close();
-                LogFileStream = new FileStream(filename, FileMode.Append);
+                string filename = fileStream.Name;
+                fileStream.Close();
+                fileStream = new FileStream(filename, FileMode.Append);
             }
-            StreamWriter LogFileStreamWriter = new StreamWriter(LogFileStream);
+            StreamWriter fileWriter = new StreamWriter(fileStream);
 
-            LogFileStreamWriter.WriteLine(data);
+            fileWriter.WriteLine(data);
 
-            LogFileStreamWriter.Close();
+            fileWriter.Close();
         }
 
 
 
         public static string ReadAllData(string file)
         {
-            FileStream LogFileStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None);
-            StreamReader LogFileStreamReader = new StreamReader(LogFileStream);
-            string code = LogFileStreamReader.ReadToEnd();
-            LogFileStreamReader.Close();
+            FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None);
+            StreamReader fileReader = new StreamReader(fileStream);
+            string code = fileReader.ReadToEnd();
+            fileReader.Close();
 
             return code;
         }
 
         public static IList ReadFileByLines(string file)
         {
-            FileStream LogFileStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None);
-            StreamReader LogFileStreamReader = new StreamReader(LogFileStream);
+            FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None);
+            StreamReader fileReader = new StreamReader(fileStream);
             string line = "";
             IList list = new ArrayList();
-            while ((line = LogFileStreamReader.ReadLine())!= null)
+            while ((line = fileReader.ReadLine())!= null)
             {
                 list.Add(line);
             }
 
-            LogFileStreamReader.Close();
+            fileReader.Close();
 
             return list;
         }
 
         public static IList ReadFileAsBytes(string file)
         {
-            FileStream LogFileStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None);
+            FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None);
             IList bytes = new ArrayList();
             int b;
-            while ((b = LogFileStream.ReadByte()) != -1)
+            while ((b = fileStream.ReadByte()) != -1)
             {
                 bytes.Add(b);
             }
-            LogFileStream.Close();
+            fileStream.Close();
             
             return bytes;
         }
 
         public static FileStream CreateFileStream(string fileName)
         {
-            FileStream aFile = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
-            return aFile;
+            return new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
         }
         #endregion
 
