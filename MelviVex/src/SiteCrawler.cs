@@ -12,7 +12,7 @@ internal class SiteCrawler{
 	readonly private Parser parser;
 	private string mainLink;
 	private int count = 0;
-	private System.Collections.ArrayList parsedItems = new ArrayList();
+	private ArrayList parsedItems = new ArrayList();
 
 	public SiteCrawler(ref MainForm form, Parser p)
 	{
@@ -44,27 +44,24 @@ internal class SiteCrawler{
 			} else {
 				count++;
 				bgWorker.ReportProgress(count);
-				string link = webLink;
-				TargetPageParser tp = new TargetPageParser(link);
+				TargetPageParser tp = new TargetPageParser(webLink);
 				while(!tp.Finished){
 					Thread.Sleep(500);
 				}
 				if(!tp.Stopped){
-					string message = "Parsing " + link + "...";
+					string message = "Parsing " + webLink + "...";
 					form.Invoke(new Action<string>(parser.status), new object[]{message});
-					ParseResult res;
-					res = new ParseResult();
+					ParseResult res = new ParseResult();
 					res.Title = BaseUtils.DecodeHtml(tp.MetaTitle);
-					res.Url = link;
+					res.Url = webLink;
 					res.Descr = BaseUtils.DecodeHtml(tp.MetaDescription);
-					if(link == mainLink){
+					if(webLink == mainLink){
 						form.SiteTitle = res.Title;
 						form.SiteDescr = res.Descr;
 					}
 					Thread.Sleep(400);
 					form.Invoke(parser.delegateParse, new object[]{res});
-					System.Collections.ArrayList links;
-					links = tp.Cleanlinks;
+					ArrayList links = tp.Cleanlinks;
 					for (int j = 0; j < links.Count; j++) {
 						if (bgWorker.CancellationPending == true) {
 							workerEventArgs.Cancel = true;

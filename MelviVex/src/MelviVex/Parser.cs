@@ -64,8 +64,7 @@ namespace MelviVex {
 		}
 
 		private void ParseResult(ParseResult res) {
-			object[] arr;
-			arr = new object[]{res.Url, res.Title, DateTime.Now, "weekly",
+			object[] arr = new object[]{res.Url, res.Title, DateTime.Now, "weekly",
 								  res.Descr};
 			table.Rows.Add(arr);
 			form.gridEX1.SetDataBinding(table, "");
