@@ -61,7 +61,7 @@ namespace MelviVex
 		#region Windows Form Designer generated code
 		private void InitializeComponent()
 		{
-			Janus.Windows.GridEX.GridEXLayout layout_2 = new Janus.Windows.GridEX.GridEXLayout();
+			Janus.Windows.GridEX.GridEXLayout gridEX1Layout = new Janus.Windows.GridEX.GridEXLayout();
 			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(MainForm));
 			this.gridEX1 = new Janus.Windows.GridEX.GridEX();
 			this.groupBox1 = new System.Windows.Forms.GroupBox();
@@ -87,7 +87,7 @@ namespace MelviVex
 			// gridEX1
 			// 
 			this.gridEX1.ColumnAutoResize = true;
-			layout_2.LayoutString = "<GridEXLayoutData><RootTable><AllowGroup>False</AllowGroup><Columns Collection=\"t" +
+			gridEX1Layout.LayoutString = "<GridEXLayoutData><RootTable><AllowGroup>False</AllowGroup><Columns Collection=\"t" +
 				"rue\"><Column0 ID=\"url\"><Caption>URL</Caption><DataMember>url</DataMember><Key>url<" +
 				"/Key><Position>0</Position><Width>301</Width></Column0><Column1 ID=\"title\"><Captio" +
 				"n>Title</Caption><DataMember>title</DataMember><Key>title</Key><Position>1</Posit" +
@@ -99,7 +99,7 @@ namespace MelviVex
 				"\"><Key>Selector</Key><Position>4</Position><Width>21</Width><ActAsSelector>True</A" +
 				"ctAsSelector></Column4></Columns><GroupCondition ID=\"\" /></RootTable></GridEXLay" +
 				"outData>";
-			this.gridEX1.DesignTimeLayout = layout_2;
+			this.gridEX1.DesignTimeLayout = gridEX1Layout;
 			this.gridEX1.GroupByBoxVisible = false;
 			this.gridEX1.Location = new System.Drawing.Point(0, 128);
 			this.gridEX1.Name = "gridEX1";
@@ -295,13 +295,13 @@ namespace MelviVex
 			int displayMins = 2000;
 			double initialOpacity = 0.05;
 			int finalOpacity = 35;
-			ZenbeDor.SplashScreenForm.Showasyncsplash(displayMins,
+			ZenbeDor.SplashScreenForm.ShowAsyncSplash(displayMins,
 				initialOpacity, finalOpacity);
 
 			Application.DoEvents();
 			ZenbeDor.SplashScreenForm.StatusText = "Loading...";
 			System.Threading.Thread.Sleep(2500);
-			ZenbeDor.SplashScreenForm.closeAsyncSplash();
+			ZenbeDor.SplashScreenForm.CloseAsyncSplash();
 		}
 
 		[STAThread]

@@ -16,7 +16,7 @@ namespace ZenbeDor {
 		private double finalOpacity;
 
 		// fades in from initialOpacity to finalOpacity (in percent) over displayMins milliseconds
-		public static void Showasyncsplash(int displayMins, double initialOpacity, int finalOpacity) {
+		public static void ShowAsyncSplash(int displayMins, double initialOpacity, int finalOpacity) {
 			if(splash != null)
 				return;
 			closing = false;
@@ -37,7 +37,7 @@ namespace ZenbeDor {
 			set { statusText = value; }
 		}
 
-		public static void closeAsyncSplash() {
+		public static void CloseAsyncSplash() {
 			closing = true;
 		}
 
