@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using FendeNor.Utils;
 
-// Example: calls a few of FendeNorUtils' jobs on the address and the text given on the command line.
+// Example: calls a few of FendeNorUtils' methods on the address and the text given on the command line.
 // usage: Example.exe <address> <text>
 class Program
 {
